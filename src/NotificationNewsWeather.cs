@@ -509,10 +509,10 @@ public class NotificationNewsWeather : Script
         }
 
         // With only news and weather enabled, the split is 65 % to 35 %. With only weather and
-        // temperature, it is 60 % to 40 %. News plus temperature with weather off goes to the
-        // single-type branch below, so only news is shown.
+        // temperature, it is 60 % to 40 %. With only news and temperature, it is 70 % to 30 %.
         if (hasNews && hasWx) { if (r < 0.65) ShowNewsOnly(); else ShowWeatherOnly(); return; }
         if (hasWx && hasTemp) { if (r < 0.60) ShowWeatherOnly(); else ShowTemperatureOnly(); return; }
+        if (hasNews && hasTemp) { if (r < 0.70) ShowNewsOnly(); else ShowTemperatureOnly(); return; }
 
         if (hasNews) ShowNewsOnly();
         else if (hasWx) ShowWeatherOnly();
@@ -976,6 +976,7 @@ public class NotificationNewsWeather : Script
 
     void ShowTemperatureOnly()
     {
+        if (Game.IsPaused) return;
         int tempC = GetFakeTemperatureC();
         int shownTemp = tempC;
         string sym = "°C";
