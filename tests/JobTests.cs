@@ -74,7 +74,7 @@ public class JobTests : GameFolder
     }
 
     [Fact]
-    public void WithForecastsOffTimedBulletinsMixNewsAndTemperature()
+    public void TimedBulletinsComeEveryIntervalAndWithForecastsOffMixNewsAndTemperature()
     {
         Ini("NoWeatherForecast = true", "MinTime = 1", "MaxTime = 1", "Language = EN");
         Pack("News_EN.xml", NewsPack);
@@ -82,6 +82,7 @@ public class JobTests : GameFolder
         Start();
         Run(40);
 
+        Assert.Equal(37, Feed.Count); // at 3 s, then every second
         Assert.Contains(Feed, p => p.Title == "City");
         Assert.Contains(Feed, p => p.Title == "Temperature Update");
     }
@@ -99,7 +100,7 @@ public class JobTests : GameFolder
         Run(9.5);
         Assert.Empty(Feed);
         Run(1);
-        Assert.Equal("Wanted 2", Assert.Single(Feed).Title);
+        Assert.Equal(("Wanted 2", "CHAR_LIFEINVADER"), (Assert.Single(Feed).Title, Feed[0].IconName)); // a category without icon
 
         Game.Player.Wanted.WantedLevel = 3; // seen once the 15 s cooldown ends, then held 10 s
         Run(24);
