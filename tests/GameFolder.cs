@@ -57,6 +57,17 @@ public abstract class GameFolder : IDisposable
 
     protected void Start() => script = new NotificationNewsWeather();
 
+    /// <summary>Starts with the news pack and timed news only, runs past the first timed bulletin (at 3 s;
+    /// the next is 1000 s away) and empties the feed, so that the wanted and civilian bulletins stand alone.</summary>
+    protected void StartPastTheFirstTimedBulletin(params string[] ini)
+    {
+        Ini(new[] { "NoWeatherForecast = true", "NoTemperature = true", "MinTime = 1000", "Language = EN" }.Concat(ini).ToArray());
+        Pack("News_EN.xml", NewsPack);
+        Start();
+        Run(4);
+        Feed.Clear();
+    }
+
     /// <summary>Runs the game for that many seconds in frames of 100 ms.</summary>
     protected void Run(double seconds)
     {

@@ -90,11 +90,7 @@ public class JobTests : GameFolder
     [Fact]
     public void WantedLevelHeldTenSecondsPostsOnceThenWaitsOutTheCooldownAndResetsWhenCleared()
     {
-        Ini("NoWeatherForecast = true", "NoTemperature = true", "MinTime = 1000", "Language = EN");
-        Pack("News_EN.xml", NewsPack);
-        Start();
-        Run(4);
-        Feed.Clear();
+        StartPastTheFirstTimedBulletin();
 
         Game.Player.Wanted.WantedLevel = 2;
         Run(9.5);
@@ -118,11 +114,7 @@ public class JobTests : GameFolder
     [Fact]
     public void CivilianKillsPostAnIncidentWithItsLocationAndTenKillsARampage()
     {
-        Ini("NoWeatherForecast = true", "NoTemperature = true", "MinTime = 1000", "Language = EN");
-        Pack("News_EN.xml", NewsPack);
-        Start();
-        Run(4);
-        Feed.Clear();
+        StartPastTheFirstTimedBulletin();
 
         Ped player = Game.Player.Character;
         Kill(1, player);

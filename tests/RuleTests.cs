@@ -30,11 +30,7 @@ public class RuleTests : GameFolder
     [Fact]
     public void DeathsThePlayerDidNotCauseAndSwitchedOffAlertsPostNothing()
     {
-        Ini("NoWeatherForecast = true", "NoTemperature = true", "MinTime = 1000", "Language = EN");
-        Pack("News_EN.xml", NewsPack);
-        Start();
-        Run(4);
-        Feed.Clear();
+        StartPastTheFirstTimedBulletin();
 
         var stranger = World.CreatePed(Game.Player.Character.Position);
         var car = World.CreateVehicle(stranger.Position);
@@ -48,11 +44,7 @@ public class RuleTests : GameFolder
     [Fact]
     public void NoWantedAlertsAndNoCivilianReportsSilenceTheirBulletins()
     {
-        Ini("NoWeatherForecast = true", "NoTemperature = true", "MinTime = 1000", "NoWantedAlerts = true", "NoCivilianReports = true", "Language = EN");
-        Pack("News_EN.xml", NewsPack);
-        Start();
-        Run(4);
-        Feed.Clear();
+        StartPastTheFirstTimedBulletin("NoWantedAlerts = true", "NoCivilianReports = true");
 
         Game.Player.Wanted.WantedLevel = 2;
         Kill(1, Game.Player.Character);
