@@ -370,6 +370,9 @@ public class NotificationNewsWeather : Script
 
         int newKills = 0;
 
+        // Handles of peds that no longer exist are dropped, as the game hands them out again.
+        _processedDeadPeds.RemoveWhere(h => !Function.Call<bool>(Hash.DOES_ENTITY_EXIST, h));
+
         foreach (var ped in World.GetNearbyPeds(player, 35.0f))
         {
             if (ped == null || !ped.Exists()) continue;
@@ -640,7 +643,7 @@ public class NotificationNewsWeather : Script
     {
         string now = World.Weather.ToString();
         // A cached next weather is used if one exists. Otherwise a next weather is drawn from the
-        // transition table, and it is the current weather when no transitions are defined for it.
+        // transition table, and it is the current weather when it has no transition of positive weight.
         string next = cachedNextWeather ?? PickNextWeather(now);
 
         string aStr = PickWeatherText(weatherNowText, now);
@@ -823,7 +826,7 @@ public class NotificationNewsWeather : Script
         if (transitions.TryGetValue(from, out var list) && list.Count > 0)
         {
             var next = WeightedPick(list.Select(x => (x.to, x.weight)));
-            return next;
+            return next ?? from;
         }
         return from;
     }
@@ -908,15 +911,15 @@ public class NotificationNewsWeather : Script
             case "SMOG":       baseTempC = 26; break;
             case "FOGGY":      baseTempC = 18; break;
             case "OVERCAST":   baseTempC = 20; break;
-            case "RAIN":       baseTempC = 19; break;
-            case "THUNDER":    baseTempC = 18; break;
+            case "RAINING":    baseTempC = 19; break;
+            case "THUNDERSTORM": baseTempC = 18; break;
             case "CLEARING":   baseTempC = 22; break;
             case "NEUTRAL":    baseTempC = 21; break;
 
-            case "SNOW":       baseTempC = -2; break;
+            case "SNOWING":    baseTempC = -2; break;
             case "BLIZZARD":   baseTempC = -10; break;
             case "SNOWLIGHT":  baseTempC = -4; break;
-            case "XMAS":       baseTempC = -5; break;
+            case "CHRISTMAS":  baseTempC = -5; break;
 
             case "HALLOWEEN":      baseTempC = 17; break;
             case "RAIN_HALLOWEEN": baseTempC = 16; break;

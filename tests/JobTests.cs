@@ -45,10 +45,10 @@ public class JobTests : GameFolder
     {
         Ini("NoNews = true", "NoTemperature = true", "Language = EN");
         Pack("Weather_EN.xml", @"<WeatherText>
-  <Now><Line weather='Clear'>Sunny now.</Line><Line weather='Rain'>Wet now.</Line></Now>
-  <Next><Line weather='Clear'>Clear later.</Line><Line weather='Rain'>Rain later.</Line></Next>
+  <Now><Line weather='Clear'>Sunny now.</Line><Line weather='Raining'>Wet now.</Line></Now>
+  <Next><Line weather='Clear'>Clear later.</Line><Line weather='Raining'>Rain later.</Line></Next>
 </WeatherText>");
-        Pack("NNW_Weights.xml", "<Weights><Transitions from='Clear'><To weather='Rain' weight='1'/></Transitions></Weights>");
+        Pack("NNW_Weights.xml", "<Weights><Transitions from='Clear'><To weather='Raining' weight='1'/></Transitions></Weights>");
         Start();
         Run(3.5);
 
@@ -60,7 +60,7 @@ public class JobTests : GameFolder
     [Fact]
     public void TemperatureBulletinInFahrenheitUsesTheRangeOfTheCelsiusValue()
     {
-        Ini("NoNews = true", "NoWeatherForecast = true", "TemperatureUnit = F", "Language = EN");
+        Ini("NoNews = true", "NoWeatherForecast = true", "TemperatureUnit = F", "MinTime = 1", "MaxTime = 1", "Language = EN");
         Pack("Temperature_EN.xml", TemperaturePack);
         World.Weather = Weather.ExtraSunny; // 30 °C, +1 downtown, +-2 at random, at noon: 84 to 91 °F
         Start();
@@ -71,6 +71,12 @@ public class JobTests : GameFolder
         Assert.True(m.Success, post.Text);
         Assert.InRange(int.Parse(m.Groups[1].Value), 84, 91);
         Assert.Equal("temp_hot", post.IconName);
+
+        World.Weather = Weather.Snowing; // -2 °C, +1 downtown, +-2 at random: 27 to 34 °F
+        Run(1);
+        m = Regex.Match(Feed.Last().Text, "^Temperature: (\\d+)°F\nCold day\\.$");
+        Assert.True(m.Success, Feed.Last().Text);
+        Assert.InRange(int.Parse(m.Groups[1].Value), 27, 34);
     }
 
     [Fact]

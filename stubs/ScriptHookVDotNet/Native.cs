@@ -12,6 +12,7 @@ namespace GTA.Native
         GET_STREET_NAME_AT_COORD,
         GET_STREET_NAME_FROM_HASH_KEY,
         GET_PED_SOURCE_OF_DEATH,
+        DOES_ENTITY_EXIST,
         GET_CLOCK_HOURS,
         REQUEST_STREAMED_TEXTURE_DICT,
         HAS_STREAMED_TEXTURE_DICT_LOADED,
@@ -69,6 +70,8 @@ namespace GTA.Native
                     return World.StreetName((int)a[0].Value);
                 case Hash.GET_PED_SOURCE_OF_DEATH:
                     return ((Ped)a[0].Value).SourceOfDeath;
+                case Hash.DOES_ENTITY_EXIST:
+                    return World.HandleExists((int)a[0].Value);
                 case Hash.GET_CLOCK_HOURS:
                     return World.ClockHours;
                 case Hash.REQUEST_STREAMED_TEXTURE_DICT:

@@ -8,8 +8,8 @@ namespace GTA
 {
     public enum Weather
     {
-        ExtraSunny, Clear, Clouds, Smog, Foggy, Overcast, Rain, Thunder, Clearing, Neutral,
-        Snow, Blizzard, Snowlight, Xmas, Halloween, Rain_Halloween, Snow_Halloween
+        ExtraSunny, Clear, Clouds, Smog, Foggy, Overcast, Raining, ThunderStorm, Clearing, Neutral,
+        Snowing, Blizzard, Snowlight, Christmas, Halloween
     }
 
     public static class World
@@ -46,6 +46,7 @@ namespace GTA
         }
 
         internal static bool Contains(Entity entity) => Entities.Contains(entity);
+        internal static bool HandleExists(int handle) => Entities.Any(e => e.Handle == handle);
 
         /// <summary>The peds, live or dead, within radius of ped, not ped itself.</summary>
         public static Ped[] GetNearbyPeds(Ped ped, float radius) =>
