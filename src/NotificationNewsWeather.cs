@@ -542,7 +542,7 @@ public class NotificationNewsWeather : Script
 
         // This pass only limits lines, at 7. The 9999 character limit is never reached, so the
         // real character cap comes from TruncateWithDots on the next line.
-        body = SafeFeedText(body, 9999, 7);
+        body = SafeFeedText(body, 9999, WEATHER_MAX_LINES);
         body = TruncateWithDots(body, bodyMax);
 
         // The prefix is added after truncation, so it is never cut. The final text can therefore
@@ -552,13 +552,13 @@ public class NotificationNewsWeather : Script
 
     string CapNews(string text)
     {
-        text = SafeFeedText(text, 9999, 6);
+        text = SafeFeedText(text, 9999, NEWS_MAX_LINES);
         return TruncateWithDots(text, FEED_SAFE);
     }
 
     string CapCivilian(string locationLine, string entryText)
     {
-        entryText = SafeFeedText(entryText, 9999, 6);
+        entryText = SafeFeedText(entryText, 9999, NEWS_MAX_LINES);
 
         int safe = FEED_SAFE;
 
