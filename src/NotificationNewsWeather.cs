@@ -470,8 +470,6 @@ public class NotificationNewsWeather : Script
 
         TryWantedBulletin();
 
-        string currentWeather = World.Weather.ToString();
-
         if (Game.GameTime >= nextAtMs)
         {
             PushOne();
@@ -560,21 +558,19 @@ public class NotificationNewsWeather : Script
     {
         entryText = SafeFeedText(entryText, 9999, NEWS_MAX_LINES);
 
-        int safe = FEED_SAFE;
-
         // A location line over 55 characters is dropped completely, not shortened, so the entry
         // text keeps most of the 96-character budget.
         if (!string.IsNullOrEmpty(locationLine) && locationLine.Length > 55)
             locationLine = "";
 
-        int textMax = safe - (locationLine?.Length ?? 0);
+        int textMax = FEED_SAFE - (locationLine?.Length ?? 0);
 
         // If the location line still leaves fewer than 15 characters for the entry, it is dropped
         // and the entry gets the full budget.
         if (textMax < 15)
         {
             locationLine = "";
-            textMax = safe;
+            textMax = FEED_SAFE;
         }
 
         entryText = TruncateWithDots(entryText, textMax);
@@ -584,9 +580,7 @@ public class NotificationNewsWeather : Script
 
     void ShowNewsOnly()
     {
-        var pick = PickNewsSafe();
-        var item = pick.item;
-        var cat  = pick.cat;
+        var (cat, item) = PickNewsSafe();
 
         string body = PickLines(item.Entries, MaxNewsLines);
 
@@ -660,7 +654,7 @@ public class NotificationNewsWeather : Script
         _lastWasWeather = true;
     }
     
-    void ShowFeed(NotificationNewsWeather.NewsCategory cat, string msg)
+    void ShowFeed(NewsCategory cat, string msg)
     {
         // Notifications are dropped, not queued, while the game is paused or a loading or results
         // screen is showing. The scheduler still moves on to the next slot.
@@ -861,7 +855,7 @@ public class NotificationNewsWeather : Script
     // ---------- Loading ----------
     void LoadAll()
     {
-        string root = Path.Combine("scripts");
+        string root = "scripts";
         string dataDir = Path.Combine(root, "NNW_Data");
         string iniPath = Path.Combine(root, "NotificationNewsWeather.ini");
         // The data folder is created if it is missing, so a first run without packs still starts
