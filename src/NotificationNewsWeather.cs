@@ -640,14 +640,14 @@ public class NotificationNewsWeather : Script
         // transition table, and it is the current weather when it has no transition of positive weight.
         string next = cachedNextWeather ?? PickNextWeather(now);
 
-        string aStr = PickWeatherText(weatherNowText, now);
-        string bStr = PickWeatherText(weatherNextText, next);
+        string nowLine = PickWeatherText(weatherNowText, now);
+        string nextLine = PickWeatherText(weatherNextText, next);
 
         string currentLabel = Language == "EN" ? "Current weather" : (Language == "RU" ? "Текущая погода" : "Cuaca Sekarang");
 
         string prefix = currentLabel + ": " + now + "\n";
 
-        string msg = CapWeather(prefix, aStr, bStr);
+        string msg = CapWeather(prefix, nowLine, nextLine);
 
         // show weather notification
         ShowFeedWeather("Weather Update", "Lifeinvader", msg);
